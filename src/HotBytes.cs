@@ -455,6 +455,7 @@ public class HotBytesUpdater
     {
         // Unpacks into the parent of the uabs folder.
         UabPackTool.Unpack(hotBytesPath, Path.GetFullPath(UAB_ROOT_PATH + "/.."), _UpdateUnpackProgress);
+        _RemoveUnusedUabs();
         _unpacked = true;
     }
 
