@@ -107,6 +107,24 @@ public class GeometryTests
         bezier.DestroySpline();
     }
 
+    [Fact]
+    public void QueueNodesMoveBetweenQueues()
+    {
+        SimpleQueue<int> flying = new SimpleQueue<int>();
+        SimpleQueue<int> landed = new SimpleQueue<int>();
+        SimpleQueueNode<int> first = new SimpleQueueNode<int> { data = 1 };
+        flying.enqueue(first);
+        flying.enqueue(new SimpleQueueNode<int> { data = 2 });
+        Assert.Equal(2, flying.get_first_node().next.data);
+
+        landed.enqueue(flying.dequeue());
+        Assert.Equal((1, 1), (flying.Count, landed.Count));
+        Assert.Null(landed.get_first_node().next);
+        Assert.Same(first, landed.dequeue());
+        Assert.Null(landed.dequeue());
+        Assert.Equal(2, flying.get_first_node().data);
+    }
+
     private static Vector3 ArrowCenter(GameObject arrows, int slot)
     {
         Vector3[] vertices = arrows.GetComponent<MeshFilter>().mesh.vertices;
