@@ -7,14 +7,14 @@ using UnityEngine;
 public class Game : MonoBehaviour
 {
     private const string RES_FIRST_DOWNLOADED_KEY = "ResFirstDownloaded";
-    private static Game s_instance;
+    private static Game _instance;
 
     public string[] cdnUrls;
     public string svnVersion;
 
     public static Game Instance()
     {
-        return s_instance;
+        return _instance;
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ public class Game : MonoBehaviour
 
     void Awake()
     {
-        s_instance = this;
+        _instance = this;
     }
 
     IEnumerator Start()

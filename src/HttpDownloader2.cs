@@ -94,6 +94,10 @@ public class HttpDownloader2 : IDisposable
         {
             _error = e.Message;
         }
+        if (_error != null)
+        {
+            Debug.LogError(_error);
+        }
         _success = _error == null;
         _isDone = true;
     }

@@ -3,14 +3,14 @@
 /// </summary>
 public class Singleton<T> where T : new()
 {
-    private static T s_instance;
+    private static T _instance;
 
     public static T Instance()
     {
-        if (s_instance == null)
+        if (_instance == null)
         {
-            s_instance = new T();
+            _instance = new T();
         }
-        return s_instance;
+        return _instance;
     }
 }

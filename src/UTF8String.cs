@@ -7,16 +7,16 @@ using System.Text;
 public static class UTF8String
 {
     private const string LANGUAGE_TABLE = "Language";
-    private static Dictionary<string, string> s_texts;
+    private static Dictionary<string, string> _texts;
 
     /// <summary>
     /// The text of the key's row, or the key itself where the table has no such row.
     /// </summary>
     public static string Lan(string key)
     {
-        if (s_texts == null)
+        if (_texts == null)
         {
-            s_texts = new Dictionary<string, string>();
+            _texts = new Dictionary<string, string>();
             byte[] data = ResourceMgr.LoadCsv(LANGUAGE_TABLE);
             if (data != null)
             {
@@ -25,12 +25,12 @@ public static class UTF8String
                     int comma = line.IndexOf(',');
                     if (comma > 0)
                     {
-                        s_texts[line.Substring(0, comma)] = line.Substring(comma + 1).TrimEnd('\r');
+                        _texts[line.Substring(0, comma)] = line.Substring(comma + 1).TrimEnd('\r');
                     }
                 }
             }
         }
         string text;
-        return s_texts.TryGetValue(key, out text) ? text : key;
+        return _texts.TryGetValue(key, out text) ? text : key;
     }
 }
