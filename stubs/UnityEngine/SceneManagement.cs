@@ -19,8 +19,6 @@ namespace UnityEngine.SceneManagement
     {
         private static readonly List<Scene> s_scenes = new List<Scene>();
 
-        public static int sceneCount { get { return s_scenes.Count; } }
-
         public static Scene GetActiveScene()
         {
             return s_scenes.Count > 0 ? s_scenes[0] : new Scene();
