@@ -84,11 +84,6 @@ public class HttpDownloader2 : IDisposable
                 }
             }
             _error = _CheckFile();
-            if (_error != null)
-            {
-                // A file that fails the check is not kept, or the next start would take it as downloaded.
-                File.Delete(_filePath);
-            }
         }
         catch (Exception e)
         {
@@ -97,6 +92,8 @@ public class HttpDownloader2 : IDisposable
         if (_error != null)
         {
             Debug.LogError(_error);
+            // A file that is not whole is not kept, or the next start would take it as downloaded.
+            File.Delete(_filePath);
         }
         _success = _error == null;
         _isDone = true;
