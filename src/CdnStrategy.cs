@@ -25,8 +25,9 @@ public class CdnStrategy
     
     #region API
     /// <summary>
-    /// States remembered from earlier runs override the default Available for the URLs given. URLs
-    /// added in earlier calls but not present in cdnUrls stay in the table.
+    /// States remembered from earlier runs override the default Available for the URLs given, and a
+    /// URL stored InUse, the one the last run used, is the current one again. URLs added in earlier
+    /// calls but not present in cdnUrls stay in the table.
     /// </summary>
     public static void SetCdn(string[] cdnUrls)
     {
@@ -42,7 +43,7 @@ public class CdnStrategy
             {
                 state = localCdnTable[url];
             }
-            if(state == CdnState.Deserted)
+            if(state == CdnState.InUse)
             {
                 _currentCdn = url;
             }

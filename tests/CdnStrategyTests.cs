@@ -19,10 +19,10 @@ public class CdnStrategyTests
         Assert.Equal(CdnState.OutOfService, stored[URLS[0]]);
         Assert.Equal(CdnState.InUse, stored[URLS[1]]);
 
-        // The next start keeps those states, so only the new URL is available.
+        // The next start keeps those states and goes on with the CDN in use.
         TestSupport.NewStart();
         CdnStrategy.SetCdn(URLS);
-        Assert.Equal(URLS[2], CdnStrategy.GetCdn());
+        Assert.Equal(URLS[1], CdnStrategy.GetCdn());
     }
 
     [Fact]
@@ -36,9 +36,9 @@ public class CdnStrategyTests
         CdnStrategy.SetCdn(new[] { URLS[0], URLS[1] });
         Assert.Equal(URLS[0], CdnStrategy.GetCdn());
 
-        // A deserted URL is taken as the current one.
+        // A URL stored in use is taken as the current one.
         TestSupport.NewStart();
-        PlayerPrefs.SetString("CdnInfo", "{\"http://c/\":0}");
+        PlayerPrefs.SetString("CdnInfo", "{\"http://c/\":3}");
         CdnStrategy.SetCdn(URLS);
         Assert.Equal(URLS[2], CdnStrategy.GetCdn());
 
