@@ -38,8 +38,8 @@ public class ArrowManager : MonoBehaviour
     private static string ms_shader = string.Empty;
     private static int ms_render_queue = 3010;
     /// <summary>
-    /// Highest id registered by AddUV; pop_free_arrow sizes its per-id free queues from it and maps
-    /// larger ids to 0.
+    /// Highest id registered by AddUV; pop_free_arrow sizes its per-id free queues from it, grows
+    /// them when a larger id has been registered since, and maps larger ids to 0.
     /// </summary>
     private static int ms_max_id = 0;  //箭颜色表中最后一个元素id
     public static void AddUV(int id, Vector2 pos, Vector2 size, Vector2 shape, float ground, float stay_time)
@@ -194,11 +194,11 @@ public class ArrowManager : MonoBehaviour
         {
             id = 0;
         }
-        if (m_free_queue == null)
+        if (m_free_queue == null || m_free_queue.Length <= ms_max_id)
         {
-            // Sized once from ms_max_id; ids registered afterwards with a larger value are sent to
-            // 0 by the check above.
-            m_free_queue = new SimpleQueue<Arrow>[ms_max_id + 1];
+            // Sized from ms_max_id, and grown, keeping the queues, when AddUV has registered a
+            // larger id since.
+            Array.Resize(ref m_free_queue, ms_max_id + 1);
         }
         SimpleQueueNode<Arrow> ret = null;
         SimpleQueue<Arrow> free_queue = m_free_queue[id];
@@ -358,7 +358,7 @@ public class ArrowManager : MonoBehaviour
         meshRenderer.material.mainTexture = ResourceMgr.SyncLoadTexture(ms_arrow_path);
 		meshRenderer.material.renderQueue = ms_render_queue;
 		
-        this.gameObject.transform.position.Set(0.0f, 0.0f, 0.0f);
+        this.gameObject.transform.position = new Vector3(0.0f, 0.0f, 0.0f);
 
         SingleCalcBound();
     }
