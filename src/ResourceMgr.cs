@@ -274,9 +274,8 @@ public class ResourceMgr
     }
 
     /// <summary>
-    /// The whole "ini" bundle yields a single asset, because _LoadFromBundle is called with a null
-    /// asset name. Which INI is returned from the bundle therefore does not depend on name. The
-    /// name is only used for the Resources fallback.
+    /// The "ini" bundle yields the asset at the INI's asset path; an INI that the bundle lacks is
+    /// taken from Resources.
     /// </summary>
     public static byte[] LoadIni(string name)
     {
@@ -405,7 +404,7 @@ public class ResourceMgr
     {
         Object o = null;
         inBundle = true;
-        _LoadFromBundle<Object>(bundle, null, ref o);
+        _LoadFromBundle<Object>(bundle, assetName, ref o);
         if(o==null)
         {
             inBundle = false;

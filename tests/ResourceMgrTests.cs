@@ -28,7 +28,7 @@ public class ResourceMgrTests
 
         TestSupport.Bundle("lua.uab", ("Assets/Resources/Lua/main.bytes", "print(1)"));
         TestSupport.Bundle("csv.uab", ("Assets/Resources/CSV/Language.bytes", "k,v"));
-        TestSupport.Bundle("ini.uab", ("Assets/Resources/INI/game.txt", "[game]"));
+        TestSupport.Bundle("ini.uab", ("Assets/Resources/INI/audio.txt", "[audio]"), ("Assets/Resources/INI/game.txt", "[game]"));
         TestSupport.Bundle("pb.uab", ("Assets/Resources/Pb/MG_Sanguo.bytes", "proto"));
         Assert.Equal("print(1)", Text(ResourceMgr.LoadLua("main")));
         Assert.Null(ResourceMgr.LoadLua("other"));
