@@ -68,6 +68,8 @@ internal class SplineArrow
         // m_kSpline is null.
         if (m_kRoot != null)
         {
+            // The arrow's own material instance goes with it.
+            GameObject.Destroy(m_kRoot.GetComponent<MeshRenderer>().sharedMaterial);
             GameObject.Destroy(m_kRoot);
             m_kRoot = null;
             m_kSpline = null;
@@ -163,12 +165,12 @@ internal class SplineArrow
                 Vector3 LineStartEnd = Vector3.Lerp(m_vStart, m_vEnd, t);
 
                 // Tent profile example with 2 segments: i = 0, 1, 2 gives ratios 0, 1, then 2 > 1
-                // so (2 - 2) / 2 = 0. With 3 segments: 0, 0.667, then 1.333 becomes 0.333, then 0.
-                // The peak can be below the full offset.
+                // so (2 - 2) * 2 / 2 = 0. With 3 segments: 0, 0.667, then 1.333 becomes 0.667, then
+                // 0. The peak can be below the full offset.
                 float BendingRatio = i * 2.0f / m_nSegmentCount;
                 if(BendingRatio > 1.0f)
                 {
-                    BendingRatio = (m_nSegmentCount - i ) * 1.0f / m_nSegmentCount;
+                    BendingRatio = (m_nSegmentCount - i ) * 2.0f / m_nSegmentCount;
                 }
 
                 if (m_eBendingAxis == Axis.e_XAxis)
@@ -203,7 +205,7 @@ internal class SplineArrow
                 float BendingRatio = i * 2.0f / m_nSegmentCount;
                 if (BendingRatio > 1.0f)
                 {
-                    BendingRatio = (m_nSegmentCount - i) * 1.0f / m_nSegmentCount;
+                    BendingRatio = (m_nSegmentCount - i) * 2.0f / m_nSegmentCount;
                 }
 
                 if (m_eBendingAxis == Axis.e_XAxis)
@@ -278,7 +280,7 @@ internal class SplineArrow
         }
 
         MeshRenderer kMr = m_kRoot.AddComponent<MeshRenderer>();
-        // A new material instance is created for every arrow.
+        // A new material instance is created for every arrow; DestroySpline destroys it.
         kMr.material = new Material(Shader.Find("Unlit/Texture"));
         kMr.material.mainTexture = ResourceMgr.SyncLoadTexture("Geometries/spline_arrow_diff", false);
     }
