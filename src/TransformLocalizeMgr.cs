@@ -87,11 +87,14 @@ public class TransformLocalizeMgr : MonoBehaviour
 
         if (Application.isEditor)
         {
-            // Runs on every Start in the editor, so entries are added again each time and
-            // languages can appear more than once. Only the first match is used when looking them
-            // up.
+            // Runs on every Start in the editor; a language gets an entry only when the list has
+            // none for it yet.
             foreach (string language in SUPPORT_LANGUAGES)
             {
+                if (mTransformDataList.Exists(t => t.language == language))
+                {
+                    continue;
+                }
                 TransformData data = new TransformData();
                 data.language = language;
                 mTransformDataList.Add(data);

@@ -70,6 +70,13 @@ public class LocalizationTests
             TransformLocalizeMgr localize = textureObject.AddComponent<TransformLocalizeMgr>();
             Engine.RunFrame(0f);
             Object.Destroy(textureObject);
+
+            // A later start, on the list saved by the first, adds no entry again.
+            textureObject = new GameObject("Texture");
+            textureObject.AddComponent<UITexture>();
+            textureObject.AddComponent<TransformLocalizeMgr>().mTransformDataList = localize.mTransformDataList;
+            Engine.RunFrame(0f);
+            Object.Destroy(textureObject);
             Assert.Equal(TransformLocalizeMgr.SUPPORT_LANGUAGES, localize.mTransformDataList.ConvertAll(t => t.language));
             Assert.Equal(new[] { true, false }, localize.mTransformDataList.ConvertAll(t => t.isEnabled).GetRange(0, 2));
         }
