@@ -315,9 +315,6 @@ public class HotBytesUpdater
                 CurrentDownloadSize = (CurrentDownloadSize > DownloadedSize ? CurrentDownloadSize : DownloadedSize);
                 hotBytes.IsDownloaded = true;
                 _hotBytesInfo.Save(hotBytes);
-                // The slot is freed only on success. A failed item keeps _currentDownloading above
-                // 0, so the final wait loop never ends.
-                _currentDownloading--;
                 Debug.Log(string.Format("download {0} success.", url));
             }
             else
@@ -325,6 +322,8 @@ public class HotBytesUpdater
                 Error = "download failed: " + hotBytes.Name;
                 Debug.LogError(Error);
             }
+            // The slot is freed whether the item succeeded or failed.
+            _currentDownloading--;
             DownloadingObjects.Remove(downloader);
         }
     }
@@ -332,7 +331,7 @@ public class HotBytesUpdater
     /// <summary>
     /// Unpacks items in list order. Split items arrive as consecutive entries, one per part, and
     /// are appended into a single file without the part extension. It is unpacked only after the
-    /// last part has been added.
+    /// last part has been added. Processing stops at the first Error, of a download or an unpack.
     /// </summary>
     private IEnumerator _ProcessHotBytes()
     {
@@ -349,13 +348,17 @@ public class HotBytesUpdater
         // stalls until it is downloaded.
         while (index < TotalDownloadableCount)
         {
+            if (!string.IsNullOrEmpty(Error))
+            {
+                yield break;
+            }
             HotBytesItem hotBytes = _downloadableList[index];
             if (hotBytes.IsDownloaded)
             {
                 if (hotBytes.Parts == 1)
                 {
                     _UnpackAsync(Path.Combine(Application.temporaryCachePath, hotBytes.Name));
-                    while(!_unpacked)
+                    while(!_unpacked && string.IsNullOrEmpty(Error))
                     {
                         yield return 0;
                     }
@@ -392,7 +395,7 @@ public class HotBytesUpdater
                         partIndex = 0;
                         offset = 0;
                         _UnpackAsync(Path.ChangeExtension(Path.Combine(Application.temporaryCachePath, hotBytes.Name), null));
-                        while(!_unpacked)
+                        while(!_unpacked && string.IsNullOrEmpty(Error))
                         {
                             yield return 0;
                         }
@@ -434,8 +437,7 @@ public class HotBytesUpdater
 
     private void _UnpackAsync(string hotBytesPath)
     {
-        // Unpacking runs on a worker thread that sets _unpacked when done. If it throws, _unpacked
-        // stays false and the coroutine waits forever.
+        // Unpacking runs on a worker thread that sets _unpacked when done, or Error if it throws.
         Thread unpackThread = new Thread(() =>
         {
             try
@@ -444,6 +446,7 @@ public class HotBytesUpdater
             }
             catch (Exception e)
             {
+                Error = "unpack assets failed: " + Path.GetFileName(hotBytesPath);
                 Debug.LogError("unpack assets failed.");
                 Debug.LogError(e);
             }
@@ -465,7 +468,8 @@ public class HotBytesUpdater
         uabInfo.LoadFromFile();
         foreach (KeyValuePair<string, UabItem> pair in uabInfo.UabsMap)
         {
-            if (pair.Value.IOState == UabIOState.Delete)
+            // A bundle that is not there, in a folder that is not there either, is skipped.
+            if (pair.Value.IOState == UabIOState.Delete && File.Exists(Path.Combine(UAB_ROOT_PATH, pair.Key)))
             {
                 File.Delete(Path.Combine(UAB_ROOT_PATH, pair.Key));
             }

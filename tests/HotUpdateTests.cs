@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -22,8 +24,14 @@ public class HotUpdateTests
         return File.ReadAllText(Path.Combine(Application.persistentDataPath, "V.txt"));
     }
 
+    private static int RunningCoroutines()
+    {
+        return ((System.Collections.ICollection)typeof(Engine).GetField("s_coroutines", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Count;
+    }
+
     /// <summary>
-    /// Starts the game as a scene would, runs frames until its update has ended, and returns the log.
+    /// Starts the game as a scene would, runs frames until its update has ended, and the updater's
+    /// coroutines with it, and returns the log.
     /// </summary>
     private static string StartGame(params string[] urls)
     {
@@ -39,8 +47,14 @@ public class HotUpdateTests
                 Engine.RunFrame(0.02f);
                 Thread.Sleep(2);
             }
+            for (int frame = 0; frame < 500 && RunningCoroutines() > 0; frame++)
+            {
+                Engine.RunFrame(0.02f);
+                Thread.Sleep(2);
+            }
             UnityEngine.Object.Destroy(gameObject);
             Assert.True(game.IsUpdateFinished);
+            Assert.Equal(0, RunningCoroutines());
         });
     }
 
@@ -51,7 +65,7 @@ public class HotUpdateTests
         using (TestCdn cdn = new TestCdn())
         {
             cdn.Add(100001, true, TestSupport.Zip(("uabs/deps/ui_old.uab", "old"), ("uabs/lua.uab", "lua"), ("uab.list", "deps/ui_old.uab|Keep")));
-            cdn.Add(100002, false, TestSupport.Zip(("uabs/ui/panel.uab", "panel"), ("uab.list", "deps/ui_old.uab|Delete\nui/panel.uab|Keep")));
+            cdn.Add(100002, false, TestSupport.Zip(("uabs/ui/panel.uab", "panel"), ("uab.list", "deps/ui_old.uab|Delete\ngone/ui_older.uab|Delete\nui/panel.uab|Keep")));
             cdn.Add(100003, false, TestSupport.Zip(("uabs/fx/big.uab", new string('x', 3000)), ("uab.list", "fx/big.uab|Keep")), 2);
 
             Assert.Contains("hot update done, version 1.0.3", StartGame(cdn.Url));
@@ -124,6 +138,13 @@ public class HotUpdateTests
             Assert.Contains("switch cdn: " + cdn.Url, log);
             Assert.Contains("hot update failed: download failed: full100001.zip", log);
             Assert.False(File.Exists(Path.Combine(Application.temporaryCachePath, "full100001.zip")));
+            Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "V.txt")));
+        }
+        TestSupport.NewInstall();
+        using (TestCdn cdn = new TestCdn())
+        {
+            cdn.Add(100001, true, Encoding.UTF8.GetBytes("not a zip file"));
+            Assert.Contains("hot update failed: unpack assets failed: full100001.zip", StartGame(cdn.Url));
             Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "V.txt")));
         }
         Assert.Contains("hot update failed: Failed to download file: res.list", StartGame(TestCdn.DeadUrl()));
