@@ -100,10 +100,10 @@ public class GeometryTests
             arrow.DestroySpline();
         }
 
-        // Bezier takes four nodes; the tent peaks at two thirds of the bend.
+        // Bezier takes four nodes; the tent peaks at two thirds of the bend, on both inner nodes.
         SplineArrow bezier = new SplineArrow(Vector3.zero, new Vector3(6f, 0f, 0f), 3f, SplineArrow.Axis.e_YAxis, 1f, 1f, Spline.InterpolationMode.Bezier);
         Spline bezierSpline = Object.FindObjectsOfType<Spline>().Single();
-        Assert.Equal(new[] { 0f, 2f, 1f, 0f }, Nodes(bezierSpline).Select(p => (float)System.Math.Round(p.y, 4)));
+        Assert.Equal(new[] { 0f, 2f, 2f, 0f }, Nodes(bezierSpline).Select(p => (float)System.Math.Round(p.y, 4)));
         bezier.DestroySpline();
     }
 
@@ -190,6 +190,12 @@ public class GeometryTests
         Engine.RunFrame(DT);
         Assert.Equal(8 * 101, arrows.GetComponent<MeshFilter>().mesh.vertices.Length);
         Assert.True(ArrowCenter(arrows, 1).y > 9f);
+
+        // A kind registered after the first launch gets a slot with its own UVs.
+        ArrowManager.AddUV(2, new Vector2(0f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(1f, 0.1f), 0f, 0.5f);
+        manager.AddArrowAvatar(2, new Vector3(0f, 10f, 0f), new Vector3(20f, 10f, 0f), 10f, 10f);
+        Engine.RunFrame(DT);
+        Assert.Equal(new Vector2(0f, 0.5f), arrows.GetComponent<MeshFilter>().mesh.uv[2 * 8 + 2]);
         Object.Destroy(arrows);
     }
 }
