@@ -447,7 +447,7 @@ public class HotBytesUpdater
             catch (Exception e)
             {
                 Error = "unpack assets failed: " + Path.GetFileName(hotBytesPath);
-                Debug.LogError("unpack assets failed.");
+                Debug.LogError(Error);
                 Debug.LogError(e);
             }
         });
@@ -469,9 +469,10 @@ public class HotBytesUpdater
         foreach (KeyValuePair<string, UabItem> pair in uabInfo.UabsMap)
         {
             // A bundle that is not there, in a folder that is not there either, is skipped.
-            if (pair.Value.IOState == UabIOState.Delete && File.Exists(Path.Combine(UAB_ROOT_PATH, pair.Key)))
+            string uabPath = Path.Combine(UAB_ROOT_PATH, pair.Key);
+            if (pair.Value.IOState == UabIOState.Delete && File.Exists(uabPath))
             {
-                File.Delete(Path.Combine(UAB_ROOT_PATH, pair.Key));
+                File.Delete(uabPath);
             }
         }
     }

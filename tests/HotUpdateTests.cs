@@ -42,12 +42,7 @@ public class HotUpdateTests
             Game game = gameObject.AddComponent<Game>();
             game.cdnUrls = urls;
             game.svnVersion = string.Empty;
-            for (int frame = 0; frame < 2000 && !game.IsUpdateFinished; frame++)
-            {
-                Engine.RunFrame(0.02f);
-                Thread.Sleep(2);
-            }
-            for (int frame = 0; frame < 500 && RunningCoroutines() > 0; frame++)
+            for (int frame = 0; frame < 2000 && (!game.IsUpdateFinished || RunningCoroutines() > 0); frame++)
             {
                 Engine.RunFrame(0.02f);
                 Thread.Sleep(2);
