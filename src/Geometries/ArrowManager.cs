@@ -80,7 +80,7 @@ public class ArrowManager : MonoBehaviour
         /// Per-arrow corner offsets fixed at launch: 0-3 a horizontal cross quad, 4-7 a vertical
         /// one.
         /// </summary>
-        public Vector3[] vertices = new Vector3[8]; //箭矢顶点偏移
+        public Vector3[] vertices = new Vector3[VERTICES_COUNT_PER_ARROW]; //箭矢顶点偏移
         public float length;    //箭矢长度
         public float width; //箭矢宽度
         public float expired_time;  //箭矢对象过时时间
@@ -99,7 +99,7 @@ public class ArrowManager : MonoBehaviour
         {
             this.id = id;
             this.index = index;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < VERTICES_COUNT_PER_ARROW; i++)
             {
                 vertices[i] = Vector3.zero;
             }
@@ -367,14 +367,14 @@ public class ArrowManager : MonoBehaviour
     {
         if (!ms_arrow_infos.ContainsKey(id)) return;
         Vector2[] uvs = ms_arrow_infos[id].uvs;
-        m_ArrowUV[nArrowIndex * 8 + 0] = new Vector2(uvs[3].x, uvs[3].y);
-        m_ArrowUV[nArrowIndex * 8 + 1] = new Vector2(uvs[2].x, uvs[2].y);
-        m_ArrowUV[nArrowIndex * 8 + 2] = new Vector2(uvs[0].x, uvs[0].y);
-        m_ArrowUV[nArrowIndex * 8 + 3] = new Vector2(uvs[1].x, uvs[1].y);
-        m_ArrowUV[nArrowIndex * 8 + 4] = new Vector2(uvs[2].x, uvs[2].y);
-        m_ArrowUV[nArrowIndex * 8 + 5] = new Vector2(uvs[3].x, uvs[3].y);
-        m_ArrowUV[nArrowIndex * 8 + 6] = new Vector2(uvs[1].x, uvs[1].y);
-        m_ArrowUV[nArrowIndex * 8 + 7] = new Vector2(uvs[0].x, uvs[0].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 0] = new Vector2(uvs[3].x, uvs[3].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 1] = new Vector2(uvs[2].x, uvs[2].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 2] = new Vector2(uvs[0].x, uvs[0].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 3] = new Vector2(uvs[1].x, uvs[1].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 4] = new Vector2(uvs[2].x, uvs[2].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 5] = new Vector2(uvs[3].x, uvs[3].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 6] = new Vector2(uvs[1].x, uvs[1].y);
+        m_ArrowUV[nArrowIndex * UV_COUNT_PER_ARROW + 7] = new Vector2(uvs[0].x, uvs[0].y);
     }
     /// <summary>
     /// Uploads a large 400x200x400 box once, then collapses it to zero, leaving slot 0 as the
@@ -451,15 +451,15 @@ public class ArrowManager : MonoBehaviour
         new_arrow.vel = vel * new_arrow.speed + INIT_VELOCITY;
         new_arrow.position = start_position;
 
-        ArrowInfo uv;
+        ArrowInfo info;
         // Unregistered ids keep zero length, width and ground, so the arrow has no visible size.
-        if (!ms_arrow_infos.TryGetValue(id, out uv) || uv == null) return;
-        float len = uv.shape.x;
-        float wid = uv.shape.y;
+        if (!ms_arrow_infos.TryGetValue(id, out info) || info == null) return;
+        float len = info.shape.x;
+        float wid = info.shape.y;
         new_arrow.length = len;
         new_arrow.width = wid;
-        new_arrow.ground = uv.ground;
-        new_arrow.stay_time = uv.stay_time;
+        new_arrow.ground = info.ground;
+        new_arrow.stay_time = info.stay_time;
         new_arrow.alive_time = 0.0f;
 
         m_arrow_dir = new_arrow.vel.normalized * len;
@@ -490,14 +490,14 @@ public class ArrowManager : MonoBehaviour
         m_arrow_forward = kPosition + m_arrow_dir;
         m_arrow_backward = kPosition - m_arrow_dir;
 
-        m_ArrowVertices[nArrowIndex * 8 + 0] = m_arrow_forward + a.vertices[0];
-        m_ArrowVertices[nArrowIndex * 8 + 1] = m_arrow_forward + a.vertices[1];
-        m_ArrowVertices[nArrowIndex * 8 + 2] = m_arrow_backward + a.vertices[2];
-        m_ArrowVertices[nArrowIndex * 8 + 3] = m_arrow_backward + a.vertices[3];
-        m_ArrowVertices[nArrowIndex * 8 + 4] = m_arrow_forward + a.vertices[4];
-        m_ArrowVertices[nArrowIndex * 8 + 5] = m_arrow_forward + a.vertices[5];
-        m_ArrowVertices[nArrowIndex * 8 + 6] = m_arrow_backward + a.vertices[6];
-        m_ArrowVertices[nArrowIndex * 8 + 7] = m_arrow_backward + a.vertices[7];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 0] = m_arrow_forward + a.vertices[0];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 1] = m_arrow_forward + a.vertices[1];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 2] = m_arrow_backward + a.vertices[2];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 3] = m_arrow_backward + a.vertices[3];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 4] = m_arrow_forward + a.vertices[4];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 5] = m_arrow_forward + a.vertices[5];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 6] = m_arrow_backward + a.vertices[6];
+        m_ArrowVertices[nArrowIndex * VERTICES_COUNT_PER_ARROW + 7] = m_arrow_backward + a.vertices[7];
     }
     public void Pause()
     {
