@@ -75,8 +75,6 @@ public class LineGeometry
 		
 		m_lstPoints[0] = m_vStart;
 		m_lstPoints[1] = m_vEnd;
-		// Computed but unused.
-		float magnitudeLength = (m_vEnd-m_vStart).magnitude;
 		kRenderer.useWorldSpace = true;
 		kRenderer.lightProbeUsage = LightProbeUsage.Off;
 		kRenderer.reflectionProbeUsage = ReflectionProbeUsage.Off;
