@@ -43,7 +43,7 @@ public class HotBytesInfo
 
     public string FilePath { get; private set; }
 
-    public GameVersion NewestVerison { get; private set; }
+    public GameVersion NewestVersion { get; private set; }
 
     /// <summary>
     /// A missing file leaves earlier contents and FilePath unchanged. Reading stops at the first
@@ -73,10 +73,10 @@ public class HotBytesInfo
 
         if (HotBytesList.Count > 0)
         {
-            NewestVerison = new GameVersion(true);
+            NewestVersion = new GameVersion(true);
             // The newest version is taken from the last row, so rows are expected in ascending
             // version order.
-            NewestVerison.SetVersionCode(HotBytesList[HotBytesList.Count - 1].VersionCode);
+            NewestVersion.SetVersionCode(HotBytesList[HotBytesList.Count - 1].VersionCode);
         }
     }
 
