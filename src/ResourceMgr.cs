@@ -279,20 +279,20 @@ public class ResourceMgr
     /// </summary>
     public static byte[] LoadIni(string name)
     {
-        string bundle = null;
+        string file = null;
         string res = "INI/" + name;
-        string a = "Assets/Resources/INI/" + name + ".txt";
+        string assetName = "Assets/Resources/INI/" + name + ".txt";
         bool inBundle;
-        return _LoadResourceOutsideAssets(res, "ini", a, bundle, out inBundle);
+        return _LoadResourceOutsideAssets(res, "ini", assetName, file, out inBundle);
     }
 
     public static byte[] LoadProto()
     {
-        string bundle = null;
+        string file = null;
         string res = "Pb/" + "MG_Sanguo";
-        string a = "Assets/Resources/Pb/" + "MG_Sanguo" + ".bytes";
+        string assetName = "Assets/Resources/Pb/" + "MG_Sanguo" + ".bytes";
         bool inBundle;
-        return _LoadResourceOutsideAssets(res, "pb", a, bundle, out inBundle);
+        return _LoadResourceOutsideAssets(res, "pb", assetName, file, out inBundle);
     }
 
     #endregion
